@@ -52,13 +52,13 @@ public struct Quaternion(float x, float y, float z, float w)
     }
 
     // Turns about z, then x, then y, as Unity does.
-    public static Quaternion Euler(float x, float y, float z) => Turn(0, y) * Turn(1, x) * Turn(2, z);
+    public static Quaternion Euler(float x, float y, float z) => Turn(y, 0f, 1f, 0f) * Turn(x, 1f, 0f, 0f) * Turn(z, 0f, 0f, 1f);
 
-    private static Quaternion Turn(int axis, float degrees)
+    private static Quaternion Turn(float degrees, float axisX, float axisY, float axisZ)
     {
         float half = degrees * MathF.PI / 360f;
         float s = MathF.Sin(half);
-        return new Quaternion(axis == 1 ? s : 0f, axis == 0 ? s : 0f, axis == 2 ? s : 0f, MathF.Cos(half));
+        return new Quaternion(axisX * s, axisY * s, axisZ * s, MathF.Cos(half));
     }
 
     public Vector3 eulerAngles => new Vector3(
