@@ -58,11 +58,11 @@ public class AgentControllerReal : Agent
 
     public override void OnActionReceived(ActionBuffers actions)
     {
-        float moveX = actions.ContinuousActions[0];
-        float moveZ = actions.ContinuousActions[1];
+        float rotate = actions.ContinuousActions[0];
+        float forward = actions.ContinuousActions[1];
 
-        rb.MovePosition(rb.position + transform.forward * moveZ * moveSpeed * Time.deltaTime);
-        transform.Rotate(0f, moveX * moveSpeed, 0f, Space.Self);
+        rb.MovePosition(rb.position + transform.forward * forward * moveSpeed * Time.deltaTime);
+        transform.Rotate(0f, rotate * moveSpeed, 0f, Space.Self);
     }
 
     public override void Heuristic(in ActionBuffers actionsOut)
