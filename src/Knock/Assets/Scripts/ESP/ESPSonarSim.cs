@@ -70,7 +70,7 @@ public class SonarSim : MonoBehaviour
             sonarReadings[i] = range + Random.Range(-noiseLevel, 0f); // Simulates "nothing detected within range"
         }
         currentStep = 0; // Reset sweep to start
-        timeSinceLastStep = 0f; // Optional: Reset timer so sonar starts a new sweep immediately
+        timeSinceLastStep = 0f; // Reset timer so sonar starts a new sweep immediately
     }
 
     // Sonar line visualization
@@ -100,7 +100,7 @@ public class SonarSim : MonoBehaviour
             Gizmos.DrawSphere(hitPoint, 0.05f);
         }
 
-        // Extra: show sector border
+        // Show sector border
         Gizmos.color = Color.green;
         Vector3 startDir = Quaternion.Euler(0f, startAngle, 0f) * transform.forward * range;
         Vector3 endDir = Quaternion.Euler(0f, endAngle, 0f) * transform.forward * range;
