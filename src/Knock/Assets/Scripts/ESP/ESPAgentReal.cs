@@ -47,7 +47,7 @@ public class AgentControllerReal : Agent
         angularDifference.y = angularDifference.y > 180 ? angularDifference.y - 360 : angularDifference.y;
         angularDifference.z = angularDifference.z > 180 ? angularDifference.z - 360 : angularDifference.z;
 
-        // Convert the angular difference to angular velocity (rad/s)
+        // Convert the angular difference to angular velocity (deg/s)
         Vector3 angularVelocity = angularDifference / Time.fixedDeltaTime;
 
         // Add the angular velocity to the sensor observation
