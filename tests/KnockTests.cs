@@ -36,6 +36,9 @@ public class KnockTests : IDisposable
     public void ControllerObservesTurnsRespawnsInAreaAndIsRewardedAtTargetAndWall()
     {
         Agent agent = Build("controller");
+        // the first target may spawn on the body
+        Program.Step(agent, 0f, 0f);
+        scene[1].transform.position = Vector3.zero;
         float[] observations = Program.Step(agent, 1f, 0f);
         Vector3 position = scene[0].transform.position;
         Assert.Equal(new[] { position.x, position.y, position.z }, observations);
